@@ -20,7 +20,7 @@ namespace SqlLogReader
             // not match the summary names.
             string output_path = args[0];
             DirectoryInfo dir = new DirectoryInfo(input_path);
-            FileInfo[] Files = dir.GetFiles("sp*result.txt", SearchOption.AllDirectories);
+            FileInfo[] Files = dir.GetFiles("*", SearchOption.AllDirectories).Where(f => f.Name.ToLower().StartsWith("sp") && f.Name.ToLower().EndsWith("result.txt")).ToArray();
 
             if (File.Exists(output_path + "\\SpCompare_summary.txt"))
             {
@@ -34,10 +34,8 @@ namespace SqlLogReader
                 foreach (FileInfo file in Files) 
                 {
                     string[] lines = File.ReadLines(file.FullName).ToArray();
-                    // Group 2 spans from the first dot in the full path to ".Result.", so a dot in
-                    // a folder name would pull path text into the database name.
                     Regex regex = new Regex(@"([\.])(.*)(\.Result)([\.])");
-                    Match m = regex.Match(file.FullName);
+                    Match m = regex.Match(file.Name);
                     sw.WriteLine("Base de datos  - Resumen : " + m.Groups[2]);
 
                     Boolean new_source = false;
@@ -56,11 +54,8 @@ namespace SqlLogReader
 
                             if (lines[i].ToLower().Contains("new in source"))
                             {
-                                sw.WriteLine(m.Groups[2] + " - " + lines[i]);
                                 new_source = true;
                             }
-                            // Also true on the line that set the flag, so that line is written
-                            // twice.
                             if (new_source)
                             {
                                 sw.WriteLine(m.Groups[2] + " - " + lines[i]);
@@ -91,7 +86,7 @@ namespace SqlLogReader
                 {
                     string[] lines = File.ReadLines(file.FullName).ToArray();
                     Regex regex = new Regex(@"([\.])(.*)(\.Result)([\.])");
-                    Match m = regex.Match(file.FullName);
+                    Match m = regex.Match(file.Name);
                     sw.WriteLine("Base de datos  - Resumen : " + m.Groups[2]);
                     Boolean warning = false;
                     Boolean blockResult = false;
