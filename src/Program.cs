@@ -15,6 +15,11 @@ namespace SqlLogReader
        
         static void Main(string[] args)
         {
+            if (args.Length == 0)
+            {
+                Console.Error.WriteLine("Uso: SqlLogReader.exe <directorio>");
+                Environment.Exit(1);
+            }
             string input_path = args[0];
             // Summaries go into the scanned folder itself, so a later run's search patterns would
             // not match the summary names.
@@ -34,7 +39,7 @@ namespace SqlLogReader
                 foreach (FileInfo file in Files) 
                 {
                     string[] lines = File.ReadLines(file.FullName).ToArray();
-                    Regex regex = new Regex(@"([\.])(.*)(\.Result)([\.])");
+                    Regex regex = new Regex(@"([\.])(.*)(\.Result)([\.])", RegexOptions.IgnoreCase);
                     Match m = regex.Match(file.Name);
                     sw.WriteLine("Base de datos  - Resumen : " + m.Groups[2]);
 
@@ -71,7 +76,7 @@ namespace SqlLogReader
             }
 
             DirectoryInfo dir2 = new DirectoryInfo(input_path);
-            FileInfo[] Files2 = dir2.GetFiles("Metadata*.Result.txt", SearchOption.AllDirectories);
+            FileInfo[] Files2 = dir2.GetFiles("*", SearchOption.AllDirectories).Where(f => f.Name.ToLower().StartsWith("metadata") && f.Name.ToLower().EndsWith(".result.txt")).ToArray();
 
             if (File.Exists(output_path + "\\MetadataCompare_summary.txt"))
             {
@@ -85,7 +90,7 @@ namespace SqlLogReader
                 foreach (FileInfo file in Files2)
                 {
                     string[] lines = File.ReadLines(file.FullName).ToArray();
-                    Regex regex = new Regex(@"([\.])(.*)(\.Result)([\.])");
+                    Regex regex = new Regex(@"([\.])(.*)(\.Result)([\.])", RegexOptions.IgnoreCase);
                     Match m = regex.Match(file.Name);
                     sw.WriteLine("Base de datos  - Resumen : " + m.Groups[2]);
                     Boolean warning = false;

@@ -41,9 +41,11 @@ test_metadata_summary() {
   local d; d=$(mktemp -d); mkdir "$d/juan.perez"
   printf '%s\n' "first line fails" "Table1 OK" "Table2 Warning" "Table3 failed" "Column x ok" \
     "-----------------------------------------" "Total: 4" "Table9 ok" > "$d/juan.perez/Metadata.Sales.Result.txt"
+  printf '%s\n' "first" "Table5 failed" > "$d/METADATA.Hr.Result.txt"
   start "$d"; start "$d"
   local s="$d/MetadataCompare_summary.txt"
-  expect "files found once" 1 "$(count "Archivos encontrados Metadata*.Result.txt: 1" "$s")"
+  expect "files found once" 1 "$(count "Archivos encontrados Metadata*.Result.txt: 2" "$s")"
+  expect "any case" 1 "$(count "Hr - Table5 failed" "$s")"
   expect "name" 1 "$(count "Base de datos  - Resumen : Sales" "$s")"
   expect "first line" 0 "$(grep -c first "$s")"
   expect "ok and warning skipped" 0 "$(grep -cE 'Table1|Table2|Column' "$s")"
